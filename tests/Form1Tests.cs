@@ -1,10 +1,15 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Reflection;
+using System.Threading;
 using System.Windows.Forms;
-using GPSAktarma;
+using Mono.Data.Sqlite;
 using Xunit;
+using Timer = System.Windows.Forms.Timer;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
@@ -12,6 +17,7 @@ namespace GPSAktarma.Tests
 {
     public class Form1Tests : IDisposable
     {
+        private static readonly string serviceUrl = StartService();
         private readonly string previousFolder = Environment.CurrentDirectory;
         private readonly string folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
         private readonly Form1 form = new Form1();
@@ -29,6 +35,76 @@ namespace GPSAktarma.Tests
             Directory.Delete(folder, true);
         }
 
+        private static string StartService()
+        {
+            var url = "http://127.0.0.1:" + FreePort() + "/";
+            var listener = new HttpListener();
+            listener.Prefixes.Add(url);
+            listener.Start();
+            new Thread(() => WebService.Program.Serve(listener)) { IsBackground = true }.Start();
+            return url;
+        }
+
+        private static int FreePort()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
+
+        private static SqliteConnection Database(string connectionString, bool withTable)
+        {
+            var connection = new SqliteConnection(connectionString);
+            connection.Open();
+            if (withTable)
+            {
+                new SqliteCommand(File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "GPSTABLE.sql")), connection).ExecuteNonQuery();
+            }
+            return connection;
+        }
+
+        private static string[] Rows(string connectionString)
+        {
+            using (var connection = Database(connectionString, false))
+            {
+                var reader = new SqliteCommand("SELECT ENLEM || '|' || BOYLAM || '|' || TERMINAL || '|' || ZAMAN FROM GPSTABLE ORDER BY ID", connection).ExecuteReader();
+                var rows = new List<string>();
+                while (reader.Read())
+                {
+                    rows.Add(reader.GetString(0));
+                }
+                return rows.ToArray();
+            }
+        }
+
+        private readonly string[] localRows = { "41.01|28.97|T'1|2026-12-13 11:00", "39.93|32.86|T2|2026-12-13 11:01" };
+
+        private string PrepareTransfer(bool uzak, bool centralTable)
+        {
+            string closedUrl = "http://127.0.0.1:" + FreePort() + "/";
+            string central = "Data Source=" + Path.Combine(folder, "central.db");
+            WriteSettings("1", uzak ? closedUrl : serviceUrl, uzak ? serviceUrl : closedUrl, central);
+            using (var local = Database(form.connStr, true))
+            {
+                foreach (var row in localRows)
+                {
+                    var insert = new SqliteCommand("INSERT INTO GPSTABLE (ENLEM,BOYLAM,TERMINAL,ZAMAN) VALUES (@p0,@p1,@p2,@p3)", local);
+                    var values = row.Split('|');
+                    for (int i = 0; i < values.Length; i++)
+                    {
+                        insert.Parameters.AddWithValue("@p" + i, values[i]);
+                    }
+                    insert.ExecuteNonQuery();
+                }
+            }
+            Database(central, centralTable).Dispose();
+            form.Show();
+            Find<CheckBox>("chkUzak").Checked = uzak;
+            return central;
+        }
+
         private T Find<T>(string name) where T : Control
         {
             return (T)form.Controls[name];
@@ -44,7 +120,7 @@ namespace GPSAktarma.Tests
             return Find<ListBox>("lsStatus").Items.Cast<string>().ToArray();
         }
 
-        private void WriteSettings(string period, string innerUrl, string outerUrl, string central)
+        private void WriteSettings(string period, string innerUrl = "http://127.0.0.1:1/ic", string outerUrl = "http://127.0.0.1:1/dis", string central = "Data Source=central")
         {
             File.WriteAllLines(form.dbYeri + "\\GPSAYAR.TXT", new[] { "COM8", "1", period,
                 "http://127.0.0.1/a", "http://127.0.0.1/b", form.dbYeri, "Data Source=a", "Data Source=b",
@@ -54,7 +130,7 @@ namespace GPSAktarma.Tests
         [Fact]
         public void Load_lists_the_settings_and_arms_the_timer()
         {
-            WriteSettings("2", "http://127.0.0.1:1/ic", "http://127.0.0.1:1/dis", "Data Source=central");
+            WriteSettings("2");
             form.Show();
 
             Assert.True(FormTimer().Enabled);
@@ -71,7 +147,7 @@ namespace GPSAktarma.Tests
         {
             if (period != null)
             {
-                WriteSettings(period, "http://127.0.0.1:1/ic", "http://127.0.0.1:1/dis", "Data Source=central");
+                WriteSettings(period);
             }
             form.Show();
 
@@ -90,7 +166,7 @@ namespace GPSAktarma.Tests
         [Fact]
         public void Kapat_stops_the_timer_and_ends_the_message_loop()
         {
-            WriteSettings("1", "http://127.0.0.1:1/ic", "http://127.0.0.1:1/dis", "Data Source=central");
+            WriteSettings("1");
             bool stuck = false;
             var guard = new Timer { Interval = 10000 };
             guard.Tick += (sender, e) => { stuck = true; guard.Stop(); form.Close(); };
@@ -100,6 +176,31 @@ namespace GPSAktarma.Tests
 
             Assert.False(stuck);
             Assert.False(FormTimer().Enabled);
+        }
+
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void Transfer_moves_the_local_rows_to_the_central_database_through_the_chosen_url(bool uzak)
+        {
+            string central = PrepareTransfer(uzak, true);
+
+            form.aktarWebService();
+
+            Assert.Equal(localRows, Rows(central));
+            Assert.Empty(Rows(form.connStr));
+            Assert.Equal("2", Find<Label>("lblSayi").Text);
+        }
+
+        [Fact]
+        public void Failed_transfer_rearms_the_timer()
+        {
+            PrepareTransfer(false, false);
+
+            form.aktarWebService();
+
+            Assert.True(FormTimer().Enabled);
+            Assert.DoesNotContain(Status(), line => line.StartsWith("Toplu aktarım bitti"));
         }
     }
 }
