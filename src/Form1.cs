@@ -130,7 +130,16 @@ namespace GPSAktarma
                 service.Url = webServisIcUrl;
             }
 
-            if (service.baglantiTesti() == true)
+            bool baglantiVar = false;
+            try
+            {
+                baglantiVar = service.baglantiTesti();
+            }
+            catch
+            {
+            }
+
+            if (baglantiVar == true)
             {
                 timer1.Enabled = false;
                 lsStatus.Items.Add("Bağlantı kuruldu...");
@@ -140,9 +149,11 @@ namespace GPSAktarma
                 try
                 {
                     conn.Open();
+                    var tran = conn.BeginTransaction();
                     lsStatus.Items.Add("Aktarıma başlandı...");
                     var sql = "SELECT * FROM GPSTABLE";
                     var command = new SqlCeCommand(sql, conn);
+                    command.Transaction = tran;
                     var reader = command.ExecuteReader();
                     int i = 1;
                     String dizi = "";
@@ -157,6 +168,7 @@ namespace GPSAktarma
 
                         var sql3 = "DELETE FROM GPSTABLE WHERE ID=@ID";
                         var command3 = new SqlCeCommand(sql3, conn);
+                        command3.Transaction = tran;
                         command3.Parameters.AddWithValue("@ID", reader["ID"]);
                         command3.ExecuteNonQuery();
 
@@ -165,10 +177,11 @@ namespace GPSAktarma
                     }
 
                     reader.Close();
-                    conn.Close();
 
                     lsStatus.Items.Add("Toplu aktarım başladı..." + DateTime.Now.ToLongTimeString());
                     service.veriTransferEt(webServisBaglantiCumlesi, dizi);
+                    tran.Commit();
+                    conn.Close();
                     lsStatus.Items.Add("Toplu aktarım bitti..." + DateTime.Now.ToLongTimeString());
                     timer1.Enabled = true;
                 }

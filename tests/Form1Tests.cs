@@ -192,14 +192,18 @@ namespace GPSAktarma.Tests
             Assert.Equal("2", Find<Label>("lblSayi").Text);
         }
 
-        [Fact]
-        public void Failed_transfer_rearms_the_timer()
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void Failed_transfer_keeps_the_local_rows_and_rearms_the_timer(bool unreachable)
         {
             PrepareTransfer(false, false);
+            Find<CheckBox>("chkUzak").Checked = unreachable;
 
             form.aktarWebService();
 
             Assert.True(FormTimer().Enabled);
+            Assert.Equal(localRows, Rows(form.connStr));
             Assert.DoesNotContain(Status(), line => line.StartsWith("Toplu aktarım bitti"));
         }
     }

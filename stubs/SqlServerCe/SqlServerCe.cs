@@ -24,6 +24,26 @@ namespace System.Data.SqlServerCe
         {
             Sqlite.Close();
         }
+
+        public SqlCeTransaction BeginTransaction()
+        {
+            return new SqlCeTransaction(Sqlite.BeginTransaction());
+        }
+    }
+
+    public class SqlCeTransaction
+    {
+        internal readonly SqliteTransaction Sqlite;
+
+        internal SqlCeTransaction(SqliteTransaction transaction)
+        {
+            Sqlite = transaction;
+        }
+
+        public void Commit()
+        {
+            Sqlite.Commit();
+        }
     }
 
     public class SqlCeCommand
@@ -33,6 +53,11 @@ namespace System.Data.SqlServerCe
         public SqlCeCommand(string commandText, SqlCeConnection connection)
         {
             command = new SqliteCommand(commandText, connection.Sqlite);
+        }
+
+        public SqlCeTransaction Transaction
+        {
+            set { command.Transaction = value.Sqlite; }
         }
 
         public SqlCeParameterCollection Parameters
