@@ -42,11 +42,12 @@ namespace GPSAktarma
             if (File.Exists(dbYeri + "\\GPSAYAR.TXT"))
             {
                 lsStatus.Items.Add("Ayar dosyası Okundu");
+                TextReader file = null;
                 
                 try
                 {
                     Application.DoEvents();
-                    TextReader file = new StreamReader(dbYeri + "\\GPSAYAR.TXT");
+                    file = new StreamReader(dbYeri + "\\GPSAYAR.TXT");
                     string portno = "8";
                     string gridState = "1";
                     string sure = "5";
@@ -87,6 +88,10 @@ namespace GPSAktarma
                 }
                 catch
                 {
+                    if (file != null)
+                    {
+                        file.Close();
+                    }
                     lsStatus.Items.Add("AYAR DOSYASI OKUNAMADI");
                 }
             }
@@ -187,6 +192,7 @@ namespace GPSAktarma
                 }
                 catch
                 {
+                    lsStatus.Items.Add("AKTARIM YAPILAMADI");
                     conn.Close();
                     timer1.Enabled = true;
                 }
